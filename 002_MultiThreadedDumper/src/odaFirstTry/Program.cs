@@ -83,6 +83,7 @@ namespace odaFirstTry
                 MemoryTransaction mtr = MemoryManager.GetMemoryManager().StartTransaction(Thread.CurrentThread.ManagedThreadId);
                 OdDbDatabase pDb = null;
                 FileInfo finfo = new FileInfo(fileName);
+                finfo.Refresh();
                 // Only the read is serialized; scanning and saving run in parallel.
                 lock (sync) // We have to lock readFile because it is not thread safe
                 {
