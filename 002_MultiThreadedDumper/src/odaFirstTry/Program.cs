@@ -108,11 +108,11 @@ namespace odaFirstTry
                 else
                 {
 
-                    MultiThreadedDumper.AldaVioUpdater w = new MultiThreadedDumper.AldaVioUpdater();
+                    MultiThreadedDumper.AldaVioUpdater updater = new MultiThreadedDumper.AldaVioUpdater();
 
                     // The file size is captured before any save, so it reflects the drawing as
                     // read.
-                    Console.WriteLine(string.Format("Drawing: {0} contains the SysName {1} = {2}. File size = {3}", Path.GetFileName(fileName), "fred",  w.ContainsSysName(pDb, "fred"), finfo.Length));
+                    Console.WriteLine(string.Format("Drawing: {0} contains the SysName {1} = {2}. File size = {3}", Path.GetFileName(fileName), "fred",  updater.ContainsSysName(pDb, "fred"), finfo.Length));
                 
                 }
 
